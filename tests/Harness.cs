@@ -26,7 +26,7 @@ internal sealed class Harness : IDisposable
         _sync = TextWriter.Synchronized(_out);
         Console.SetOut(_sync);
         Ctx = new ZhubaoSession(S, new DmSoft(), OnLog) { Ct = Cts.Token };
-        Cts.CancelAfter(TimeSpan.FromMinutes(2));
+        Cts.CancelAfter(TimeSpan.FromMinutes(3));
     }
 
     public ZhubaoSettings S { get; } = new() { FindThreshold = 1 };

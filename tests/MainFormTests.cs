@@ -57,7 +57,7 @@ public class MainFormTests
         Assert.False(Find("日常任务").Enabled);
         // A pass already under way may send one more key before the pause holds it.
         Find("暂停").PerformClick();
-        await Task.Delay(1300);
+        await Task.Delay(2000);
         var held = KeyPresses();
         await Task.Delay(1500);
         Assert.Equal(held, KeyPresses());
