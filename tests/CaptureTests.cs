@@ -5,6 +5,9 @@ namespace ZhuBaoTool.Tests;
 public class CaptureTests
 {
     private static readonly (string, int, int)[] Bag = { ("zhuabb/zhenshouliebiao", 400, 300), ("zhuabb/fangsheng", 700, 600), ("zhuabb/queding", 760, 600) };
+    // Town, pet map and route panel in one picture.
+    private static readonly (string, int, int)[] Route = { ("zhuabb/suzhou", 700, 100), ("zhuabb/ditu1", 760, 100),
+        ("zhuabb/shengshoushan", 300, 700), ("zhuabb/zuobiao", 400, 500), ("zhuabb/yidong", 600, 500) };
 
     [Fact]
     public async Task Capture_grabs_scans_the_bag_and_raises_savvy_when_full()
@@ -16,10 +19,8 @@ public class CaptureTests
         h.S.Savvy4 = true;
         var flagsChanged = 0;
         h.Ctx.SavvyFlagsChanged = () => flagsChanged++;
-        // Town, pet map and route panel in one picture, the coordinate at the top right, a steady adult and the read bar.
-        h.Screen(("zhuabb/suzhou", 700, 100), ("zhuabb/ditu1", 760, 100), ("zhuabb/shengshoushan", 300, 700),
-            ("zhuabb/zuobiao", 400, 500), ("zhuabb/yidong", 600, 500), ("坐标:120,85", 1000, 30),
-            ("zhuabb/1/chengnian1", 500, 400), ("zhuabb/dutiao", 600, 200));
+        // The route, the coordinate at the top right, a steady adult and the read bar.
+        h.Screen(Route.Concat(new[] { ("坐标:120,85", 1000, 30), ("zhuabb/1/chengnian1", 500, 400), ("zhuabb/dutiao", 600, 200) }).ToArray());
         h.On("检测到读条", () => h.Screen(Bag.Append(("zhuabb/bianyi", 420, 320)).ToArray()));
         h.On("检测到变异，放生", () => h.Screen(Bag.Append(("字:成年", 420, 330)).Append(("zhuabb/gengu7", 700, 400))
             .Append(("zhuabb/zhenshoumc", 700, 450)).ToArray()));
@@ -40,5 +41,21 @@ public class CaptureTests
         Assert.True(h.S.Savvy9);
         Assert.False(h.S.Savvy4);
         Assert.Equal(1, flagsChanged);
+    }
+
+    [Fact]
+    public async Task Init_that_never_arrives_fails_its_own_try_instead_of_nesting_another_init()
+    {
+        using var h = new Harness();
+        h.S.MapIndex = 1;
+        // No coordinate is set, so the arrival wait can never succeed.
+        h.Screen(Route);
+        h.On("初始化失败，3秒后重试 (1/10)", h.Cts.Cancel);
+        h.On("重新执行初始化流程", h.Cts.Cancel);
+
+        await h.Run(ZhubaoEngine.RunMainAsync);
+
+        Assert.True(h.LogIndex("初始化失败，3秒后重试 (1/10)") >= 0);
+        Assert.DoesNotContain(h.Log, l => l.Contains("重新执行初始化流程"));
     }
 }
